@@ -178,7 +178,7 @@ namespace Note_Dictator.Tests
         }
 
         [Fact]
-        public void TheRatingPromptOpensTheReviewAndComesNoMore()
+        public void TheRatingPromptOpensTheReviewAndWritesRatedTxt()
         {
             string home = Path.Combine(Folder, "first");
             string output = "";
