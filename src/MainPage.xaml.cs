@@ -453,6 +453,7 @@ namespace Note_Dictator
             }
             else
             {
+                RecognizingProgress.Visibility = System.Windows.Visibility.Collapsed;
                 MessageBox.Show("检测到无效的语音.请重新录制你的语音说话.                             ", "错误   ", MessageBoxButton.OK);
                 //Message to tell users record the right voice
             }
@@ -595,10 +596,26 @@ namespace Note_Dictator
 
         void translator_SpeakCompleted(object sender, SpeakCompletedEventArgs e)
         {
+                // A failed Speak has no audio to fetch: its Result would throw.
+                if (e.Error != null)
+                {
+                    RecognizingProgress.Visibility = System.Windows.Visibility.Collapsed;
+                    MessageBox.Show(e.Error.Message, "错误   ", MessageBoxButton.OK);
+                    return;
+                }
        
                 WebClient webclient = new WebClient();
                 webclient.OpenReadCompleted += (s, args) =>
                 {
+                    // A failed download has no audio to play, and the beak stops at once.
+                    if (args.Error != null)
+                    {
+                        talk1.Stop();
+                        talk2.Stop();
+                        talk3.Stop();
+                        MessageBox.Show(args.Error.Message, "错误   ", MessageBoxButton.OK);
+                        return;
+                    }
 
 
                     SoundEffect sound = SoundEffect.FromStream(args.Result);

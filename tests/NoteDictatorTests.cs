@@ -141,6 +141,20 @@ namespace Note_Dictator.Tests
             Assert.Single(Spoken(output));
             Assert.Contains(screens, s => Regex.IsMatch(s, @"\ntalk[123] running\n"));
             Assert.DoesNotContain("running", screens.Last());
+
+            // A failed Speak, here without festival, shows its error, and the app runs on.
+            output = Run("wait 1\ntap image\nwait 3\n", path: "/nonexistent").Output;
+            Assert.Contains("message box 错误: An error occurred trying to start process 'text2wave'", output);
+            Assert.EndsWith("the app closed\n", output);
+
+            // So does a failed download of the spoken audio, here a file that is gone, and the beak stops.
+            string gone = Directory.CreateDirectory(Path.Combine(Folder, "gone")).FullName;
+            File.WriteAllText(Path.Combine(gone, "text2wave"), "#!/bin/sh\nrm \"$2\"\n");
+            File.SetUnixFileMode(Path.Combine(gone, "text2wave"), UnixFileMode.UserRead | UnixFileMode.UserExecute);
+            output = Run("wait 1\ntap image\nwait 3\n", path: gone + ":" + Environment.GetEnvironmentVariable("PATH")).Output;
+            Assert.Contains("message box 错误: Could not find file", output);
+            Assert.DoesNotContain("running", Screens(output).Last());
+            Assert.EndsWith("the app closed\n", output);
         }
 
         [Fact]
@@ -194,10 +208,10 @@ namespace Note_Dictator.Tests
         [Fact]
         public void AnEscapedExceptionEndsTheApp()
         {
-            // Without festival the read-out fails, and its result throws in the app's handler.
-            (string output, int exitCode) = Run("wait 1\ntap image\nwait 3\n", path: "/nonexistent");
+            // A microphone that can't be opened throws in the app's Record handler.
+            (string output, int exitCode) = Run("wait 2\ntap recordButton\n", microphone: Path.Combine(Folder, "missing.wav"));
 
-            Assert.Contains("unhandled exception, the app ends: An error occurred trying to start process 'text2wave'", output);
+            Assert.Contains("unhandled exception, the app ends: Could not find file", output);
             Assert.DoesNotContain("the app closed", output);
             Assert.Equal(1, exitCode);
         }
