@@ -25,8 +25,6 @@ using Microsoft.Phone.Tasks;
 using System.IO.IsolatedStorage;
 using Microsoft.Phone.Shell;
 using Note_Dictator.ServiceReference1;
-using System.IO.IsolatedStorage;
-using Microsoft.Phone.Tasks;
 
 using Microsoft.Phone.Marketplace;
 
