@@ -128,11 +128,10 @@ namespace Note_Dictator
                     // The handler must be attached before recording starts, or captured data is
                     // lost.
                     MicroPhone.BufferReady += Microphone_BufferReady;
-                    var hawaiiAppId = HawaiiAppId;
 
                     // The callback can arrive off the UI thread, so the result is marshalled to
                     // the Dispatcher before controls are touched.
-                    Hawaii.Services.Client.Speech.SpeechService.GetGrammarsAsync(hawaiiAppId, (result) =>
+                    Hawaii.Services.Client.Speech.SpeechService.GetGrammarsAsync(HawaiiAppId, (result) =>
                     {
                         this.Dispatcher.BeginInvoke(() => OnSpeechGrammarsReceived(result));
                     });
@@ -434,15 +433,13 @@ namespace Note_Dictator
             RecognizingProgress.Visibility = System.Windows.Visibility.Visible;
             if (AudioStream != null && AudioStream.Length != 0)
             {
-                var hawaiiAppIdString = HawaiiAppId;
-
                 // The domain is fixed and does not depend on what is selected in
                 // SpeechDomainsList.
                 var selectedSpeechDomain = "Dictation";
 
                 var audioBytes = AudioStream.ToArray();
 
-                Hawaii.Services.Client.Speech.SpeechService.RecognizeSpeechAsync(hawaiiAppIdString, selectedSpeechDomain,
+                Hawaii.Services.Client.Speech.SpeechService.RecognizeSpeechAsync(HawaiiAppId, selectedSpeechDomain,
                      audioBytes, (result) =>
                     {
                         this.Dispatcher.BeginInvoke(() => OnSpeechRecognitionCompleted(result));
@@ -542,11 +539,9 @@ namespace Note_Dictator
                 return;
             }
 
-            IList selectedItems = e.AddedItems;
-
             // The chosen text is handed over through a static property, because page navigation
             // carries only a URI.
-            App.RecognizedTextObject = selectedItems.OfType<string>().FirstOrDefault();
+            App.RecognizedTextObject = e.AddedItems.OfType<string>().FirstOrDefault();
 
             NavigationService.Navigate(new Uri("/RecognizedSpeechPage.xaml", UriKind.Relative));
 
@@ -639,9 +634,7 @@ namespace Note_Dictator
                     // stops all three storyboards, whichever one movebeak started.
                     do
                     {
-                        TimeSpan sw1_ts = sw1.Elapsed;
-
-                        if (sw1_ts > voicenDuration)
+                        if (sw1.Elapsed > voicenDuration)
                         {
                             talk1.Stop();
                             talk2.Stop();
