@@ -149,7 +149,7 @@ namespace Note_Dictator.Tests
 
             // So does a failed download of the spoken audio, here a file that is gone, and the beak stops.
             string gone = Directory.CreateDirectory(Path.Combine(Folder, "gone")).FullName;
-            File.WriteAllText(Path.Combine(gone, "text2wave"), "#!/bin/sh\nrm \"$2\"\n");
+            File.WriteAllText(Path.Combine(gone, "text2wave"), "#!/bin/sh\ncat >/dev/null\nrm \"$2\"\n");
             File.SetUnixFileMode(Path.Combine(gone, "text2wave"), UnixFileMode.UserRead | UnixFileMode.UserExecute);
             output = Run("wait 1\ntap image\nwait 3\n", path: gone + ":" + Environment.GetEnvironmentVariable("PATH")).Output;
             Assert.Contains("message box 错误: Could not find file", output);
